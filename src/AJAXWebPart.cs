@@ -49,8 +49,6 @@ namespace AJAXWebPart
         {
             base.CreateChildControls();
 
-            EnsureUpdatePanelFixups();
-
             UpdatePanel up = new UpdatePanel();
             ScriptManager sm = new ScriptManager();
 
@@ -74,6 +72,7 @@ namespace AJAXWebPart
 
             up.ContentTemplateContainer.Controls.Add(sptv);
             this.Controls.Add(sm);
+            EnsureUpdatePanelFixups();
             this.Controls.Add(up);
 
         }
