@@ -18,7 +18,7 @@ namespace AJAXWebPart
     /// <summary>
     /// Provides the chosen site's Url as a single data row to connected web parts.
     /// </summary>
-    public sealed class AJAXWebPart : WebPart, IWebPartRow
+    public sealed class AJAXWebPart : System.Web.UI.WebControls.WebParts.WebPart, IWebPartRow
     {
 
         #region Fields

@@ -142,8 +142,9 @@ namespace Microsoft.SharePoint.Utilities
 
 namespace Microsoft.SharePoint.WebPartPages
 {
-    // Imported by the web part, which uses nothing in it.
-    class Placeholder
+    // Imported by the web part, which uses nothing in it. As in SharePoint, it holds a web part
+    // class under the same name as ASP.NET's.
+    public class WebPart
     {
     }
 }
