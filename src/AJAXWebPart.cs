@@ -127,7 +127,7 @@ namespace AJAXWebPart
             }
             else
             {
-                URL = URL.Replace(site.Url, "");
+                URL = URL.Replace(site.Url + "/", "");
                 web = site.OpenWeb(URL);
             }
             foreach (SPWeb web1 in web.Webs)

@@ -48,9 +48,17 @@ namespace Microsoft.SharePoint
             return new SPWeb(element, Url);
         }
 
-        /// <summary>Opens the web at a path below the collection, such as "/news/2026".</summary>
+        /// <summary>Opens the web at a path below the collection, such as "news/2026", or at a
+        /// server-relative path when it starts with a slash, such as "/sites/hr/jobs".</summary>
         public SPWeb OpenWeb(string path)
         {
+            if (path.StartsWith("/"))
+            {
+                string root = new Uri(Url).AbsolutePath.TrimEnd('/') + "/";
+                if (!(path + "/").StartsWith(root))
+                    throw new ArgumentException(path + " is not in the site collection " + Url);
+                path = path.Substring(root.Length - 1);
+            }
             SPWeb web = OpenWeb();
             foreach (string name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
                 web = web.Webs.Cast<SPWeb>().Single(w => w.Url == web.Url + "/" + name);

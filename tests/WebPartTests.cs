@@ -7,7 +7,7 @@ public class WebPartTests
 {
     const string Address = "http://127.0.0.1:8080/", Tree = "tree$ctl01";
     const string Root = "http://127.0.0.1:8080", News = Root + "/news", Team = Root + "/team";
-    const string Hr = Root + "/sites/hr", Jobs = Hr + "/jobs", Empty = Root + "/sites/empty";
+    const string Hr = Root + "/sites/hr", Jobs = Hr + "/jobs", Open = Jobs + "/open", Empty = Root + "/sites/empty";
     static readonly HttpClient client = new HttpClient();
 
     static string PostBack(string page, string argument, bool async = false)
@@ -39,7 +39,7 @@ public class WebPartTests
     public void TreeListsEachSiteCollectionWithItsSubsites()
     {
         string page = Send(new HttpRequestMessage(HttpMethod.Get, Address));
-        Assert.Equal(new[] { Root, News, News + "/2026", Team, Hr, Jobs, Empty }, Sites(page));
+        Assert.Equal(new[] { Root, News, News + "/2026", Team, Hr, Jobs, Open, Empty }, Sites(page));
         Assert.Equal(3, Regex.Matches(page, "src=\"/_layouts/1033/IMAGES/USM.gif\"").Count);
     }
 
@@ -48,13 +48,13 @@ public class WebPartTests
     {
         string page = Send(new HttpRequestMessage(HttpMethod.Get, Address));
         page = PostBack(page, "ec|0_0");
-        Assert.Equal(new[] { Root, News, Team, Hr, Jobs, Empty }, Sites(page));
+        Assert.Equal(new[] { Root, News, Team, Hr, Jobs, Open, Empty }, Sites(page));
         page = PostBack(page, "ec|0_0");
-        Assert.Equal(new[] { Root, News, News + "/2026", Team, Hr, Jobs, Empty }, Sites(page));
+        Assert.Equal(new[] { Root, News, News + "/2026", Team, Hr, Jobs, Open, Empty }, Sites(page));
         page = PostBack(page, "ec|0");
-        Assert.Equal(new[] { Root, Hr, Jobs, Empty }, Sites(page));
+        Assert.Equal(new[] { Root, Hr, Jobs, Open, Empty }, Sites(page));
         page = PostBack(page, "ec|0");
-        Assert.Equal(new[] { Root, News, Team, Hr, Jobs, Empty }, Sites(page));
+        Assert.Equal(new[] { Root, News, Team, Hr, Jobs, Open, Empty }, Sites(page));
         Assert.Contains("alt=\"Expand " + News + "\"", page); // its subsites are loaded, not yet shown
     }
 
