@@ -1,5 +1,5 @@
 <%@ Page Language="C#" %>
-<%@ Import Namespace="System.Data" %>
+<%@ Import Namespace="System.Web.UI.WebControls.WebParts" %>
 <%-- Stands in for the SharePoint page that hosts the web part: it adds the part as a web part zone
      would, draws the part's controls, and is the consumer on its "Row" connection. --%>
 <script runat="server">
@@ -33,7 +33,8 @@
     protected override void OnPreRender(EventArgs e)
     {
         base.OnPreRender(e);
-        part.GetConnectionInterface().GetRowData(rows => url.Text = "Url: " + ((DataRowCollection)rows)[0]["Url"]);
+        IWebPartRow provider = part.GetConnectionInterface();
+        provider.GetRowData(row => url.Text = "Url: " + provider.Schema["Url"].GetValue(row));
     }
 </script>
 <html>

@@ -231,7 +231,7 @@ namespace AJAXWebPart
         /// <param name="callback">Delegate method to identify connected method and parameters.</param>
         public void GetRowData(RowCallback callback)
         {
-            callback(_table.Rows);
+            callback(_table.DefaultView[0]);
         }
         #endregion
     }
