@@ -136,7 +136,10 @@ namespace AJAXWebPart
                 // childnode added on expand request
                 GetChild(web1, t);
                 nodeExpanded.ChildNodes.Add(t);
+                web1.Dispose();
             }
+            web.Dispose();
+            site.Dispose();
         }
         /// <summary>
         /// This function is to implement Recursion to get subsites if any.
@@ -151,7 +154,7 @@ namespace AJAXWebPart
                 TreeNode t = new TreeNode(web.Url);
                 refnode.ChildNodes.Add(t);
                 GetChild(web, t);
-
+                web.Dispose();
             }
         }
         /// <summary>
@@ -179,6 +182,8 @@ namespace AJAXWebPart
                 }
 
                 sptv.Nodes.Add(t);
+                web.Dispose();
+                site.Dispose();
             }
         }
         /// <summary>

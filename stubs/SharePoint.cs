@@ -13,7 +13,7 @@ using Microsoft.SharePoint.Administration;
 
 namespace Microsoft.SharePoint
 {
-    public class SPSite
+    public class SPSite : IDisposable
     {
         readonly XElement element;
 
@@ -64,9 +64,14 @@ namespace Microsoft.SharePoint
                 web = web.Webs.Cast<SPWeb>().Single(w => w.Url == web.Url + "/" + name);
             return web;
         }
+
+        /// <summary>The stand-in holds no resources: there is nothing to release.</summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class SPWeb
+    public class SPWeb : IDisposable
     {
         readonly XElement element;
 
@@ -81,6 +86,11 @@ namespace Microsoft.SharePoint
         public SPWebCollection Webs
         {
             get { return new SPWebCollection(element.Elements("web").Select(w => new SPWeb(w, Url + "/" + (string)w.Attribute("name"))).ToList()); }
+        }
+
+        /// <summary>The stand-in holds no resources: there is nothing to release.</summary>
+        public void Dispose()
+        {
         }
     }
 
