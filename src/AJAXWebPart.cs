@@ -83,11 +83,10 @@ namespace AJAXWebPart
         /// <param name="e"></param>
         void sptv_TreeNodeExpanded(object sender, TreeNodeEventArgs e)
         {
-            TreeNode nodeExpanded = new TreeNode();
+            TreeNode nodeExpanded = e.Node;
 
             // Node text holds the site address. It is set from web.Url when each node is created.
             string URL = e.Node.Text;
-            nodeExpanded = e.Node;
             // Clears the placeholder node, or earlier results on a repeat expand, so children
             // never appear twice.
             nodeExpanded.ChildNodes.Clear();
